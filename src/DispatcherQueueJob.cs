@@ -59,6 +59,11 @@ namespace AlneDex.Communication.DispatcherQueueJob.Service
             }
         }
 
+        public DispatcherQueueJob()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Loops until the job is stopping; each pass handles at most one message.
         /// </summary>
