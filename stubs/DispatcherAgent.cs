@@ -33,7 +33,10 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
     {
         public void Send(OutboxItem item, bool updateItem)
         {
-            File.WriteAllText(XmlStore.PathOf("Sent", item.Id + ".txt"), item.ContentData);
+            using (StreamWriter writer = new StreamWriter(XmlStore.Create("Sent", item.Id + ".txt")))
+            {
+                writer.Write(item.ContentData);
+            }
             if (updateItem)
             {
                 item.State = OutboxStateEnum.Sent;

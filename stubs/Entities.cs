@@ -30,11 +30,16 @@ namespace Fenlalio.CommonLibrary.Entities
 
     public static class XmlStore
     {
-        public static string PathOf(string folder, string fileName)
+        private static string PathOf(string folder, string fileName)
         {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", folder, fileName);
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", folder, fileName);
+        }
+
+        public static FileStream Create(string folder, string fileName)
+        {
+            string path = PathOf(folder, fileName);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            return path;
+            return File.Create(path);
         }
 
         public static T Read<T>(object key) where T : class
@@ -52,7 +57,7 @@ namespace Fenlalio.CommonLibrary.Entities
 
         public static void Write<T>(object key, T entity)
         {
-            using (FileStream stream = File.Create(PathOf(typeof(T).Name, key + ".xml")))
+            using (FileStream stream = Create(typeof(T).Name, key + ".xml"))
             {
                 new XmlSerializer(typeof(T)).Serialize(stream, entity);
             }
