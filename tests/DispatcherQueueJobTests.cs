@@ -4,6 +4,7 @@ using System.Messaging;
 using System.Threading;
 using System.Xml.Serialization;
 using Fenlalio.CommonLibrary.Entities.Communications;
+using Fenlalio.CommonLibrary.Helpers;
 using Xunit;
 using Job = AlneDex.Communication.DispatcherQueueJob.Service.DispatcherQueueJob;
 
@@ -21,9 +22,13 @@ namespace AlneDex.Communication.DispatcherQueueJob.Tests
             }
             OutboxItem.Repository.Update(new OutboxItem { Id = 1, ContentClassName = "Email", ContentData = "Hello" });
             OutboxItem.Repository.Update(new OutboxItem { Id = 2, ContentClassName = "Fax", ContentData = "Hi" });
+            // Receiving declares the queue on a fresh broker, where Purge fails, and clears what a run before left.
+            string lockGuid = null;
+            while (MessageQueueHelper.ReceiveMessage(Job.QueueName, 100, ref lockGuid) != null)
+            {
+            }
             using (MessageQueue queue = new MessageQueue(Job.QueueName))
             {
-                queue.Purge();
                 // An unknown id and a body that is no number come first: the job must go on past them.
                 foreach (string body in new[] { "99", "not a number", "1", "2" })
                 {
