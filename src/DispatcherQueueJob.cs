@@ -182,7 +182,7 @@ namespace AlneDex.Communication.DispatcherQueueJob.Service
                 }
                 else
                 {
-                    OutboxItemQueueHelper.SendToQueue(item.ContentClassName, item.ContentData, item.Id, (int)item.Priority);
+                    OutboxItemQueueHelper.SendToQueue(item.ContentClassName, item.ContentData, item.Id, item.Priority);
                 }
             }
             catch (Exception ex)
